@@ -1,0 +1,9 @@
+namespace Jsdl.Domain.Input.JsonService
+{
+	// the first value is taken when "transport" is absent
+	public enum JsdlOperationTransport
+	{
+		post,
+		get
+	}
+}
