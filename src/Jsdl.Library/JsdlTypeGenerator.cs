@@ -40,7 +40,7 @@ namespace Jsdl
 
 			if ((type == typeof(DateTime?)) || (type == typeof(DateTime)))
 			{
-				var property = new JsdlProperty();
+				var property = new T() as JsdlProperty ?? new JsdlProperty();
 				property.TypeRaw = ConvertName("string");
 				property.Format = "date-time";
 				property.RequiredRaw = !nullable;
