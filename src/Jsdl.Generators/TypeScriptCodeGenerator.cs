@@ -77,7 +77,7 @@ namespace Jsdl.Generators
 				else
 					return @"export var baseUrl = "".""; 
 export var beforeSend: any = undefined;
-";
+[body]";
 
 			return code.Replace("[name]", ClientClassName);
 		}
