@@ -1,0 +1,47 @@
+using System.IO;
+using System.Security.Principal;
+using System.Text;
+using System.Threading;
+using System.Web;
+using System.Web.Hosting;
+
+namespace Jsdl.Tests
+{
+	// a request to "/services/ExampleService" as the ASP.NET host hands it to a handler
+	public class ServiceRequest : SimpleWorkerRequest
+	{
+		private readonly byte[] _body;
+		private readonly string _authorization;
+
+		private ServiceRequest(string operation, string body, string authorization, TextWriter output)
+			: base("/", Directory.GetCurrentDirectory(), "services/ExampleService", "operation=" + operation, output)
+		{
+			_body = body == null ? null : Encoding.UTF8.GetBytes(body);
+			_authorization = authorization;
+		}
+
+		public override string GetHttpVerbName() { return _body == null ? "GET" : "POST"; }
+		public override byte[] GetPreloadedEntityBody() { return _body; }
+
+		public override string GetKnownRequestHeader(int index)
+		{
+			if (index == HeaderContentLength && _body != null)
+				return _body.Length.ToString();
+			return index == HeaderAuthorization ? _authorization : base.GetKnownRequestHeader(index);
+		}
+
+		public static int Send(IHttpHandler handler, string operation, string body, out string response, string authorization = null)
+		{
+			StringWriter output = new StringWriter();
+			HttpContext context = new HttpContext(new ServiceRequest(operation, body, authorization, output));
+			HttpContext.Current = context;
+			Thread.CurrentPrincipal = new GenericPrincipal(new GenericIdentity(""), null);
+
+			handler.ProcessRequest(context);
+
+			context.Response.Flush();
+			response = output.ToString();
+			return context.Response.StatusCode;
+		}
+	}
+}
