@@ -35,7 +35,7 @@ namespace Jsdl.Tests
 			StringWriter output = new StringWriter();
 			HttpContext context = new HttpContext(new ServiceRequest(operation, body, authorization, output));
 			HttpContext.Current = context;
-			Thread.CurrentPrincipal = new GenericPrincipal(new GenericIdentity(""), null);
+			Thread.CurrentPrincipal = new GenericPrincipal(new GenericIdentity(""), null); // no user yet, as the host starts each request
 
 			handler.ProcessRequest(context);
 
