@@ -180,6 +180,7 @@ export var beforeSend: any = undefined;
 					(returnType != "any") && 
 					(!returnType.EndsWith("[]")) &&
 					(!returnType.StartsWith("Array")) &&
+					(!returnType.StartsWith("{")) &&
 					(!GenerateInterfaces)
 					)
 					convertMethod = "<" + returnType + ">" + returnType + ".fromJson(data)";

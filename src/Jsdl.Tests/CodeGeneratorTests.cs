@@ -70,6 +70,7 @@ namespace Jsdl.Tests
 		[InlineData("GenerateBaseUrl", false, "var url = \"people/save?\";")]
 		[InlineData("GenerateInterfaces", false, "export class Person")]
 		[InlineData("GenerateInterfaces", false, "d = <Person>Person.fromJson(data);")]
+		[InlineData("GenerateInterfaces", false, "d = <{ [index: string]: number; }>jQuery.parseJSON(data);")]
 		[InlineData("UseKnockoutJs", true, "/// <reference path=\"libs/knockout.d.ts\" />")]
 		[InlineData("UseKnockoutJs", true, "var data = ko.toJSON(_parameter);")]
 		[InlineData("LibraryPath", "scripts", "/// <reference path=\"scripts/jquery.d.ts\" />")]
