@@ -23,10 +23,16 @@ namespace Jsdl.Service
 		public virtual void ProcessRequest(HttpContext context)
 		{
 			string serviceName = context.Request.Path.Substring(context.Request.Path.LastIndexOf("/") + 1);
-			string operationName = context.Request.QueryString.Get("operation");
+			string operationName = context.Request.QueryString.Get("operation") ?? "";
 			context.Response.ContentType = "application/json";
 
 			Type serviceType = GetServiceType(serviceName);
+
+			if (serviceType == null)
+			{
+				WriteException(context, 500, "service_not_found", "The service '" + serviceName + "' could not be found. ", "");
+				return;
+			}
 				
 			if (operationName.ToLower() == "jsdl")
 			{
@@ -77,8 +83,14 @@ namespace Jsdl.Service
 						parameters.Add(JsonConvert.DeserializeObject(jArray[parameterIndex++].ToString(), parameter.ParameterType));
 					}
 				}
-				catch
-				{ }
+				catch (Exception ex)
+				{
+					if (operation.GetParameters().Length > 0)
+					{
+						WriteException(context, 400, ex.GetType().Name, ex.Message, ex.StackTrace);
+						return;
+					}
+				}
 
 				try
 				{

@@ -7,14 +7,14 @@ using System.Web.Hosting;
 
 namespace Jsdl.Tests
 {
-	// a request to "/services/ExampleService" as the ASP.NET host hands it to a handler
+	// a request to "/services/<service>?operation=<operation>" as the ASP.NET host hands it to a handler
 	public class ServiceRequest : SimpleWorkerRequest
 	{
 		private readonly byte[] _body;
 		private readonly string _authorization;
 
-		private ServiceRequest(string operation, string body, string authorization, TextWriter output)
-			: base("/", Directory.GetCurrentDirectory(), "services/ExampleService", "operation=" + operation, output)
+		private ServiceRequest(string service, string operation, string body, string authorization, TextWriter output)
+			: base("/", Directory.GetCurrentDirectory(), "services/" + service, operation == null ? "" : "operation=" + operation, output)
 		{
 			_body = body == null ? null : Encoding.UTF8.GetBytes(body);
 			_authorization = authorization;
@@ -30,10 +30,10 @@ namespace Jsdl.Tests
 			return index == HeaderAuthorization ? _authorization : base.GetKnownRequestHeader(index);
 		}
 
-		public static int Send(IHttpHandler handler, string operation, string body, out string response, string authorization = null)
+		public static int Send(IHttpHandler handler, string operation, string body, out string response, string authorization = null, string service = "ExampleService")
 		{
 			StringWriter output = new StringWriter();
-			HttpContext context = new HttpContext(new ServiceRequest(operation, body, authorization, output));
+			HttpContext context = new HttpContext(new ServiceRequest(service, operation, body, authorization, output));
 			HttpContext.Current = context;
 			Thread.CurrentPrincipal = new GenericPrincipal(new GenericIdentity(""), null); // no user yet, as the host starts each request
 

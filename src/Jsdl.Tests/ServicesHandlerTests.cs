@@ -48,14 +48,25 @@ namespace Jsdl.Tests
 		[Theory]
 		[InlineData("Nope", "[]", 500, "{\"code\":\"operation_not_found\",\"message\":\"The operation 'Nope' could not be found. \"")]
 		[InlineData("Book", "[\"Review\", \"2026-12-10T10:00:00\", 0, true]", 500, "{\"code\":\"invalid_duration\",\"message\":\"An appointment lasts at least one minute.\"")]
-		[InlineData("Reset", "[]", 403, "{\"code\":\"security\",\"message\":\"admin_only\"")]
+		[InlineData("Reset", "", 403, "{\"code\":\"security\",\"message\":\"admin_only\"")]
 		[InlineData("Sum", "[null]", 500, "{\"code\":\"ArgumentNullException\"")]
+		[InlineData("Book", "[\"Review\", \"2026-12-10T10:00:00\"]", 400, "{\"code\":\"ArgumentOutOfRangeException\"")]
 		public void Faults_answer_a_code(string operation, string body, int status, string fault)
 		{
 			string response;
 			Assert.Equal(status, ServiceRequest.Send(new ExampleHandler(), operation, body, out response));
 			Assert.StartsWith(fault, response);
 			Assert.EndsWith("\"stackTrace\":\"disabled\"}", response);
+		}
+
+		[Theory]
+		[InlineData("Nope", "jsdl", "{\"code\":\"service_not_found\",\"message\":\"The service 'Nope' could not be found. \"")]
+		[InlineData("ExampleService", null, "{\"code\":\"operation_not_found\",\"message\":\"The operation '' could not be found. \"")]
+		public void A_request_without_its_service_or_operation_answers_a_fault(string service, string operation, string fault)
+		{
+			string response;
+			Assert.Equal(500, ServiceRequest.Send(new ExampleHandler(), operation, "[]", out response, null, service));
+			Assert.StartsWith(fault, response);
 		}
 
 		[Fact]
