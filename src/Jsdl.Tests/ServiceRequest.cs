@@ -4,6 +4,10 @@ using System.Text;
 using System.Threading;
 using System.Web;
 using System.Web.Hosting;
+using Xunit;
+
+// System.Web reads its configuration once a process, and WebClient reads the same configuration: tests run one at a time, so neither meets the other half done
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Jsdl.Tests
 {
