@@ -24,10 +24,10 @@ namespace Jsdl
 
 		public T GenerateType<T>(Type type) where T : JsdlType, new()
 		{
-			return (T)GenerateTypeTest<T>(type);
+			return (T)CreateType<T>(type);
 		}
 
-		object GenerateTypeTest<T>(Type type) where T : JsdlType, new()
+		object CreateType<T>(Type type) where T : JsdlType, new()
 		{
 			bool nullable = type.IsGenericType && (type.GetGenericTypeDefinition() == typeof(Nullable<>));
 
@@ -80,7 +80,7 @@ namespace Jsdl
 						{
 							T typeArray = new T();
 							typeArray.TypeRaw = "array";
-							typeArray.Items = (JsdlType)GenerateTypeTest<JsdlType>(type.GetGenericArguments()[0]);
+							typeArray.Items = (JsdlType)CreateType<JsdlType>(type.GetGenericArguments()[0]);
 							return typeArray;
 						}
 					}
@@ -89,7 +89,7 @@ namespace Jsdl
 					{
 						T typeArray = new T();
 						typeArray.TypeRaw = "array";
-						typeArray.Items = (JsdlType)GenerateTypeTest<JsdlType>(type.GetElementType());
+						typeArray.Items = (JsdlType)CreateType<JsdlType>(type.GetElementType());
 						return typeArray;
 					}
 
@@ -113,14 +113,14 @@ namespace Jsdl
 							if ((attributeJsonProperty != null) && (!string.IsNullOrEmpty(attributeJsonProperty.PropertyName)))
 								propertyName = attributeJsonProperty.PropertyName;
 
-							jsdlType.Properties.Add(propertyName, (JsdlProperty)GenerateTypeTest<JsdlProperty>(pi.PropertyType));
+							jsdlType.Properties.Add(propertyName, (JsdlProperty)CreateType<JsdlProperty>(pi.PropertyType));
 						}
 					}
 				}
 				
-				T typeName = new T();
-				typeName.TypeRaw = name; 
-				return typeName; 
+				T typeReference = new T();
+				typeReference.TypeRaw = name; 
+				return typeReference; 
 			} 
 		}
 
