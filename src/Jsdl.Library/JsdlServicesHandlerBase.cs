@@ -50,7 +50,7 @@ namespace Jsdl.Service
 				return;
 			}
 
-			if (((IEnumerable<object>)operation.GetCustomAttributes(true)).Any(a => a.GetType() == typeof(OperationContractAttribute)))
+			if (operation.GetCustomAttributes(true).Any(a => a.GetType() == typeof(OperationContractAttribute)))
 			{
 				string body = context.Request.ContentEncoding.GetString(context.Request.BinaryRead(context.Request.TotalBytes));
 				int parameterIndex = 0;
