@@ -22,8 +22,8 @@ namespace Jsdl.Generators
 
 		public static CodeGenerator Create(string outputType)
 		{ 
-			var dllName = "Jsdl.Generators" + "." + outputType + "CodeGenerator";
-			var type = Type.GetType(dllName);
+			var typeName = "Jsdl.Generators." + outputType + "CodeGenerator";
+			var type = Type.GetType(typeName);
 
 			if (type != null)
 				return Activator.CreateInstance(type) as CodeGenerator;
