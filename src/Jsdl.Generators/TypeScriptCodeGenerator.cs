@@ -260,7 +260,7 @@ export var beforeSend: any = undefined;
 
 		public override string GenerateClassCode(string outputTypeName, string outputTypeBody)
 		{ 
-			string serviceClassCode = @"export class [name]
+			string classCode = @"export class [name]
 {[body]
 	toJson() 
 	{
@@ -274,11 +274,11 @@ export var beforeSend: any = undefined;
 }
 ";
 
-			string serviceClassCodeInterfaces = @"export interface [name]
+			string interfaceCode = @"export interface [name]
 {[body]}
 ";
 
-			string code = GenerateInterfaces ? serviceClassCodeInterfaces : serviceClassCode;
+			string code = GenerateInterfaces ? interfaceCode : classCode;
 			return code.Replace("[name]", outputTypeName).Replace("[body]", outputTypeBody);
 		}
 
