@@ -197,18 +197,18 @@ export var beforeSend: any = undefined;
 			if (operation.Transport == JsdlOperationTransport.post)
 				dataAssignment = "data: data,";
 		
-			string body = ""; 
+			string signature = ""; 
 			string baseUrl = "this.baseUrl + "; 
 			string beforeSend = "this.beforeSend"; 
 
 			if (!GenerateServiceClass)
 			{
-				body = "export var [name] = function"; 
+				signature = "export var [name] = function"; 
 				baseUrl = "baseUrl + "; 
 				beforeSend = "beforeSend";
 			}
 			else
-				body = "[name]"; 
+				signature = "[name]"; 
 
 			if (!GenerateBaseUrl)
 				baseUrl = "";
@@ -218,7 +218,7 @@ export var beforeSend: any = undefined;
 			if (!string.IsNullOrEmpty(operation.Description))
 				operationCode = "/** " + operation.Description + " */\n" + operationCode;
 
-			return operationCode.Replace("[alertException]", exceptionAlert).Replace("[signature]", body)
+			return operationCode.Replace("[alertException]", exceptionAlert).Replace("[signature]", signature)
 				.Replace("[baseUrl]", baseUrl)
 				.Replace("[beforeSend]", beforeSend) 
 				.Replace("[type]", operation.Transport.ToString()) 
